@@ -453,9 +453,8 @@ namespace LD29
         //Given an x position, return the tower number if it exists
         private int getTowerId(int towerLength, int x)
         {
-            // Integer division truncates toward zero, so x from 161 to 199 also gives 0 and lands
-            // on the first tower.
-            int towerId = Convert.ToInt32((x - 200) / 40);
+            // Floored, so x from 161 to 199, left of the first tower, gives no tower.
+            int towerId = (int)Math.Floor((x - 200) / 40.0);
             if (towerId >= 0 && towerId < towerLength)
             {
                 return towerId;

@@ -80,9 +80,9 @@ namespace LD29
             {
                 return .0f;
             }
-            float range = fullDeadLine - deadLine;
+            float fadeRange = fullDeadLine - deadLine;
             float x = location.Y - deadLine;
-            return (1.0f - x / range);
+            return (1.0f - x / fadeRange);
         }
 
         public void Update(GameTime gameTime, float sinkSpeed)

@@ -304,8 +304,8 @@ namespace LD29
                 }
                 foreach (var spawn in this.spawns)
                 {
-                    List<Enemy> newEmemies = spawn.Update(gameTime);
-                    foreach (var enemy in newEmemies)
+                    List<Enemy> newEnemies = spawn.Update(gameTime);
+                    foreach (var enemy in newEnemies)
                     {
                         this.enemies.Add(enemy);
                     }

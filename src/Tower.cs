@@ -28,14 +28,14 @@ namespace LD29
         public void Update(GameTime gameTime)
         {
             float weight = 0;
-            float rotationWeight = 0;
+            float damageWeight = 0;
             if (damage > 0)
             {
                 // Hit damage drains at least 3 per 60 Hz frame, or damage/200 when larger; one
                 // 5000 hit drains 25 first and tails off.
-                rotationWeight = (MathHelper.Max(3, damage / 200)) * (float) gameTime.ElapsedGameTime.TotalSeconds * 60;
+                damageWeight = (MathHelper.Max(3, damage / 200)) * (float) gameTime.ElapsedGameTime.TotalSeconds * 60;
                 // Min keeps the drain from pushing damage below zero.
-                damage -= MathHelper.Min(damage, rotationWeight);
+                damage -= MathHelper.Min(damage, damageWeight);
             }
             
             foreach (var block in blocks)
@@ -43,7 +43,7 @@ namespace LD29
                 weight += block.weight;
             }
             weight *= (float)gameTime.ElapsedGameTime.TotalSeconds * 60;
-            weight += rotationWeight;
+            weight += damageWeight;
             //The larger the weight, the faster we sink. Avoid 0 or negatives
             foreach (var block in blocks)
             {

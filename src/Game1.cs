@@ -199,7 +199,6 @@ namespace LD29
                 MediaPlayer.IsRepeating = true;
                 MediaPlayer.IsShuffled = true;
                 MediaPlayer.Play(music);
-                MediaPlayer.IsRepeating = true;
                 songstart = true;
             }
             eventFlipped = false;
@@ -225,13 +224,12 @@ namespace LD29
                 {
                     if (!gameOver)
                     {
-                        int towerId = getTowerId(towers.Length, Mouse.GetState().Position.X);
-                        var cursor = Mouse.GetState();
+                        int towerId = getTowerId(towers.Length, mouseState.Position.X);
                         // A click over a living tower above ground places a block; otherwise the
                         // click is treated as a shop selection.
-                        if (towerId != -1 && cursor.Position.Y <= groundLine && !towers[towerId].dead && money >= this.selectedCost)
+                        if (towerId != -1 && mouseState.Position.Y <= groundLine && !towers[towerId].dead && money >= this.selectedCost)
                         {
-                            towers[towerId].blocks.Add(new Block(this.selectedTexture, getTowerVector(towers, Mouse.GetState().Position.X), this.selectedName, this.selectedWeight));
+                            towers[towerId].blocks.Add(new Block(this.selectedTexture, getTowerVector(towers, mouseState.Position.X), this.selectedName, this.selectedWeight));
                             build.Play();
                             money -= this.selectedCost;
                         }
@@ -352,9 +350,8 @@ namespace LD29
             // Update's click handling.
             this.selectedButton = null;
 
-            Rectangle cursorRectangle;
             var mouse = Mouse.GetState();
-            cursorRectangle = new Rectangle(Convert.ToInt32(mouse.Position.X), Convert.ToInt32(Mouse.GetState().Position.Y), 1, 1);
+            Rectangle cursorRectangle = new Rectangle(mouse.Position.X, mouse.Position.Y, 1, 1);
 
             foreach (var button in this.buttons)
             {
@@ -374,19 +371,17 @@ namespace LD29
             {
                 tower.Draw(spriteBatch);
             }
-            var cursor = Mouse.GetState();
-            if (cursor.Position.Y <= groundLine)
+            if (mouse.Position.Y <= groundLine)
             {
                 // Preview of the next placement, green when it can be bought there and pink
                 // otherwise.
-                spriteBatch.Draw(this.selectedTexture, getTowerVector(towers, Mouse.GetState().Position.X), getTowerColor(towers, Mouse.GetState().Position.X));
+                spriteBatch.Draw(this.selectedTexture, getTowerVector(towers, mouse.Position.X), getTowerColor(towers, mouse.Position.X));
             }
             spriteBatch.DrawString(mainFont, String.Format("Money: {0}", money), new Vector2(650, 500), Color.Black);
             spriteBatch.DrawString(mainFont, String.Format("Score: {0}", Convert.ToInt32(score)), new Vector2(650, 530), Color.Black);
             if (gameOver)
             {
-                // The money argument is unused because the format string has no placeholder.
-                spriteBatch.DrawString(mainFont, String.Format("Game Over!", money), new Vector2(300, 100), Color.Black);    
+                spriteBatch.DrawString(mainFont, "Game Over!", new Vector2(300, 100), Color.Black);
             }
             spriteBatch.End();
             spriteBatch.Begin(SpriteSortMode.Immediate,BlendState.NonPremultiplied);
@@ -426,7 +421,7 @@ namespace LD29
 
             if (towerId == -1 || towers[towerId].dead)
             {
-                return new Vector2((Convert.ToInt32(x / 40) * 40), 340);
+                return new Vector2(x / 40 * 40, 340);
             }
             else
             {

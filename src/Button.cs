@@ -12,7 +12,7 @@ namespace LD29
         public int cost;
         public float weight;
         public string name;
-        public Rectangle hitBox;
+        public Rectangle clickArea;
         public bool isHighlighted;
         /// <summary>
         /// Weight is taken as int, so shop weights are whole numbers, unlike the fractional
@@ -28,7 +28,7 @@ namespace LD29
             this.name = name;
             // The click area extends past the 40-pixel icon to cover the name above and the price
             // text below.
-            this.hitBox = new Rectangle(Convert.ToInt32(location.X - 5), Convert.ToInt32(location.Y - 20), 50, 70);
+            this.clickArea = new Rectangle(Convert.ToInt32(location.X - 5), Convert.ToInt32(location.Y - 20), 50, 70);
             this.isHighlighted = false;
         }
 

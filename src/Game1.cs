@@ -355,7 +355,7 @@ namespace LD29
 
             foreach (var button in this.buttons)
             {
-                if (button.hitBox.Intersects(cursorRectangle))
+                if (button.clickArea.Intersects(cursorRectangle))
                 {
                     this.selectedButton = button;
                     button.isHighlighted = true;
